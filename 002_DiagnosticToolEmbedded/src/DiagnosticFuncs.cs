@@ -63,7 +63,7 @@ namespace DiagnosticToolEmbedded
         /// </summary>
         public string result { get; set; }
 
-        public delegate void resolutionActionMethod(string[] args);
+        public delegate void resolutionActionMethod(params string[] args);
         /// <summary>
         /// Delegate run by ExecuteRepairAction. It is null before SetResolutionAction, for repair
         /// values that have no case in the switch, and after a repair that clears it.

@@ -70,17 +70,17 @@ namespace DiagnosticToolEmbedded
         public DiagnosticProcessState diagState;
 
         /// <summary>
-        /// Looks for miletia.config directly inside the bin folder. On failure ConfigFilePath is
+        /// Looks for Miletia.config directly inside the bin folder. On failure ConfigFilePath is
         /// left as it was, so a path found by an earlier call survives.
         /// </summary>
         private bool FindConfigFilePath()
         {
             bool result = false;
             var dirPath = Utils.GetBinFolderPath();
-            // Find the miletia config File path
-            if (Directory.Exists(dirPath) && File.Exists(Path.Combine(dirPath, "miletia.config")))
+            // Find the Miletia config File path
+            if (Directory.Exists(dirPath) && File.Exists(Path.Combine(dirPath, "Miletia.config")))
             {
-                ConfigFilePath = Path.Combine(dirPath, "miletia.config");
+                ConfigFilePath = Path.Combine(dirPath, "Miletia.config");
                 result = true;
             }
 
@@ -476,13 +476,15 @@ namespace DiagnosticToolEmbedded
             var i = 0;
             try
             {
+                // DIAGNOSTIC_PING_ADDRESS, when set, points the check at another address.
+                var address = Environment.GetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS") ?? "8.8.8.8";
                 Ping pingSender = new Ping();
-                PingReply reply = pingSender.Send("8.8.8.8");
+                PingReply reply = pingSender.Send(address);
                 // One ping plus up to five retries while it keeps timing out, so at most six
                 // sends. Any other status ends the loop at once.
                 while (reply.Status == IPStatus.TimedOut && i < 5)
                 {
-                    reply = pingSender.Send("8.8.8.8");
+                    reply = pingSender.Send(address);
                     i++;
                 }
 

@@ -1,0 +1,59 @@
+using System;
+using DiagnosticToolEmbedded;
+using Xunit;
+
+namespace DiagnosticToolEmbedded.Tests
+{
+    public class ConfigFileTests
+    {
+        [Fact]
+        public void ConfigStepsFindOpenAndLoadTheAgentConfig()
+        {
+            using (var agent = new AgentFolder())
+            {
+                var found = agent.Process.ExecuteDiagnostic(DiagnosticActions.FindConfigFile);
+                Assert.Equal(agent.ConfigPath, found.result);
+                Assert.Null(found.resolutionAction);
+                Assert.Equal("OK", agent.Process.ExecuteDiagnostic(DiagnosticActions.OpenConfigFile).result);
+                Assert.Equal("OK", agent.Process.ExecuteDiagnostic(DiagnosticActions.CheckConfigFile).result);
+
+                Assert.True(agent.Process.FindNodeInconfigFIle("Miletia.Pulse.Delay"));
+                Assert.Equal("60", DiagnosticToolProcess.CurrentNode);
+            }
+        }
+
+        [Fact]
+        public void ConfigStepsFailOnTextInAnElementAndOnAMissingFile()
+        {
+            using (var agent = new AgentFolder("<add key=\"Identifier.Mode\">mac</add>"))
+            {
+                var check = agent.LoadConfig();
+                Assert.Equal("Fail", check.result);
+                Assert.Equal(DiagnosticRepairActions.ReplaceConfigFile, check.actionRepair);
+                Assert.NotNull(check.resolutionAction);
+            }
+            using (var agent = new AgentFolder(null))
+            {
+                var found = agent.Process.ExecuteDiagnostic(DiagnosticActions.FindConfigFile);
+                Assert.Equal("Configuration File Not Found", found.result);
+                Assert.Equal(DiagnosticRepairActions.ReplaceConfigFile, found.actionRepair);
+            }
+        }
+
+        [Fact]
+        public void InternetCheckPingsTheConfiguredAddress()
+        {
+            var previous = Environment.GetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS");
+            Environment.SetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS", "127.0.0.1");
+            try
+            {
+                var ping = new DiagnosticToolProcess().ExecuteDiagnostic(DiagnosticActions.CheckGoogleDNSPing);
+                Assert.Equal("OK", ping.result);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS", previous);
+            }
+        }
+    }
+}
