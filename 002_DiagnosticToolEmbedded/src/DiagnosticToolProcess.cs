@@ -551,8 +551,8 @@ namespace DiagnosticToolEmbedded
                 var resp = ex.Response as HttpWebResponse;
 
                 // A 404 response still proves the server answered, so it does not count as a
-                // failure.
-                if (resp != null && resp.StatusCode != HttpStatusCode.NotFound)
+                // failure; no response at all does.
+                if (resp == null || resp.StatusCode != HttpStatusCode.NotFound)
                 {
                     parsingSucceed = false;
                     CurrentException = ex;

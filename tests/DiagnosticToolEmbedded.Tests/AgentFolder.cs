@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using DiagnosticToolEmbedded;
 using Xunit;
 
@@ -11,7 +13,7 @@ namespace DiagnosticToolEmbedded.Tests
 {
     /// <summary>
     /// A temp agent bin folder made the current directory, holding a Miletia.config, with the
-    /// library's static state cleared.
+    /// library's static state cleared and the internet check pointed at this machine.
     /// </summary>
     public sealed class AgentFolder : IDisposable
     {
@@ -36,10 +38,38 @@ namespace DiagnosticToolEmbedded.Tests
                 WriteConfig(settings);
             }
             Environment.CurrentDirectory = Path;
+            Environment.SetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS", "127.0.0.1");
             DiagnosticToolProcess.ConfigFilePath = null;
             DiagnosticToolProcess.configFile = null;
             DiagnosticToolProcess.CurrentNode = null;
             DiagnosticToolProcess.CurrentException = null;
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Runs the steps in order, as the window does, and returns the last result.</summary>
+        public StringResult Run(params DiagnosticActions[] actions)
+        {
+            StringResult result = null;
+            foreach (var action in actions)
+            {
+                result = Process.ExecuteDiagnostic(action);
+            }
+            return result;
+        }
+
+        /// <summary>What the window shows in green: no repair proposed and no error.</summary>
+        public static bool Passed(StringResult result)
+        {
+            return result.resolutionAction == null && result.actionRepair != DiagnosticRepairActions.DisplayError &&
+                result.actionRepair != DiagnosticRepairActions.Ignore && result.actionRepair != DiagnosticRepairActions.FAILED;
         }
 
         public string ConfigPath => System.IO.Path.Combine(Path, "Miletia.config");
@@ -52,12 +82,9 @@ namespace DiagnosticToolEmbedded.Tests
                 "<appSettings>" + settings + "</appSettings></configuration>");
         }
 
-        /// <summary>Runs the three config steps as the window does, returning the last.</summary>
         public StringResult LoadConfig()
         {
-            Process.ExecuteDiagnostic(DiagnosticActions.FindConfigFile);
-            Process.ExecuteDiagnostic(DiagnosticActions.OpenConfigFile);
-            return Process.ExecuteDiagnostic(DiagnosticActions.CheckConfigFile);
+            return Run(DiagnosticActions.FindConfigFile, DiagnosticActions.OpenConfigFile, DiagnosticActions.CheckConfigFile);
         }
 
         public void Dispose()

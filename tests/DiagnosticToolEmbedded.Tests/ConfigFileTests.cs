@@ -1,4 +1,3 @@
-using System;
 using DiagnosticToolEmbedded;
 using Xunit;
 
@@ -43,16 +42,9 @@ namespace DiagnosticToolEmbedded.Tests
         [Fact]
         public void InternetCheckPingsTheConfiguredAddress()
         {
-            var previous = Environment.GetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS");
-            Environment.SetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS", "127.0.0.1");
-            try
+            using (var agent = new AgentFolder())
             {
-                var ping = new DiagnosticToolProcess().ExecuteDiagnostic(DiagnosticActions.CheckGoogleDNSPing);
-                Assert.Equal("OK", ping.result);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("DIAGNOSTIC_PING_ADDRESS", previous);
+                Assert.Equal("OK", agent.Run(DiagnosticActions.CheckGoogleDNSPing).result);
             }
         }
     }
