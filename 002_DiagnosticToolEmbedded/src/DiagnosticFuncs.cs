@@ -28,9 +28,9 @@ using System.Xml;
 namespace DiagnosticToolEmbedded
 {
     /// <summary>
-    /// Pairs a diagnostic action with its outcome text and an optional repair. The restart and file
-    /// repairs clear resolutionAction when they succeed. Every repair that catches an exception
-    /// sets actionRepair to FAILED, except ReplaceConfigFile, which switches itself to
+    /// Pairs a diagnostic action with its outcome text and an optional repair. The restart, file
+    /// and hash reset repairs clear resolutionAction when they succeed. Every repair that catches
+    /// an exception sets actionRepair to FAILED, except ReplaceConfigFile, which switches itself to
     /// SetDefaultFile instead.
     /// </summary>
     public class StringResult
@@ -219,7 +219,7 @@ namespace DiagnosticToolEmbedded
         }
 
         /// <summary>
-        /// Removes the saved identity entry from the shared document through Utils.RemoveNode;
+        /// Removes the saved identity entry from the config file through Utils.RemoveNode;
         /// failures are recorded the same way as in the other key repairs.
         /// </summary>
         private void DeleteSavedHashKey(string[] args)
@@ -227,6 +227,8 @@ namespace DiagnosticToolEmbedded
             try
             {
                 Utils.RemoveNode(DiagnosticToolProcess.configFile, "Agent.Last.Identity");
+                result = "Last Identity value successfully removed";
+                resolutionAction = null;
             }
             catch (Exception e)
             {
@@ -308,14 +310,15 @@ namespace DiagnosticToolEmbedded
         }
 
         /// <summary>
-        /// Overwrites the file at ConfigFilePath with the embedded default configuration resource.
+        /// Overwrites the file at ConfigFilePath with the embedded default configuration resource,
+        /// or writes Miletia.config in the bin folder when no config file was found.
         /// The shared XmlDocument in memory is not reloaded by this method.
         /// </summary>
         private void SetDefaultFile(string[] args)
         {
             try
             {
-                var path = DiagnosticToolProcess.ConfigFilePath;
+                var path = DiagnosticToolProcess.ConfigFilePath ?? Path.Combine(Utils.GetBinFolderPath(), "Miletia.config");
                 if (File.Exists(path))
                 {
                     File.Delete(path);
@@ -436,11 +439,10 @@ namespace DiagnosticToolEmbedded
         }
 
         /// <summary>
-        /// Saves the document, removes every entry whose key attribute equals name, appends one new
-        /// add element with that key and value, and saves again. Both insertion and removal go
-        /// through the first child of the document's last child, so matching entries must be direct
-        /// children of that element. Duplicates collapse to one; for example, two entries with the
-        /// same key become a single entry holding the new value.
+        /// Saves the document, removes every entry whose key attribute equals name from its own
+        /// parent, appends one new add element with that key and value to the first child of the
+        /// document's last child, and saves again. Duplicates collapse to one; for example, two
+        /// entries with the same key become a single entry holding the new value.
         /// </summary>
         public static void RemoveAndReplaceNodes(XmlDocument doc, string name, string value)
         {
@@ -454,20 +456,21 @@ namespace DiagnosticToolEmbedded
         }
 
         /// <summary>
-        /// Evaluates name as an XPath expression against the document and detaches each match from
-        /// doc.FirstChild, so matches must be direct children of that node. When nothing matches,
-        /// nothing is removed.
+        /// Removes every element whose key attribute equals name from its parent, then saves the
+        /// document to ConfigFilePath. When nothing matches, nothing is removed.
         /// </summary>
         public static void RemoveNode(XmlDocument doc, string name)
         {
-            XmlNodeList elems = doc.SelectNodes(name);
+            XmlNodeList elems = doc.SelectNodes("//*[@key='" + name + "']");
             if (elems != null)
             {
-                foreach (XmlNode elem in elems)
+                // Count reads the whole list before any node is detached.
+                for (int i = elems.Count - 1; i >= 0; i--)
                 {
-                    doc.FirstChild.RemoveChild(elem);
+                    elems[i].ParentNode.RemoveChild(elems[i]);
                 }
             }
+            doc.Save(DiagnosticToolProcess.ConfigFilePath);
         }
 
         /// <summary>
@@ -621,7 +624,7 @@ namespace DiagnosticToolEmbedded
             }
             foreach (XmlNode node in nodesToRemove)
             {
-                doc.LastChild.FirstChild.RemoveChild(node);
+                node.ParentNode.RemoveChild(node);
             }
         }
 
