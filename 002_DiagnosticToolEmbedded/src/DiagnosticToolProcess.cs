@@ -1083,10 +1083,7 @@ namespace DiagnosticToolEmbedded
 
         public string CreateReportFile(string DiagnosticText)
         {
-            // Changes the working directory of the whole process to the temp folder, and it stays
-            // changed after this method returns.
-            Environment.CurrentDirectory = Path.GetTempPath();
-            var tempFolderReport = Path.Combine(Environment.CurrentDirectory, "MiletiaDiagnosticReport");
+            var tempFolderReport = Path.Combine(Path.GetTempPath(), "MiletiaDiagnosticReport");
             Directory.CreateDirectory(tempFolderReport);
             var path = Utils.GetBinFolderPath();
 
