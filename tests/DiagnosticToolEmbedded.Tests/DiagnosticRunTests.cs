@@ -19,6 +19,17 @@ namespace DiagnosticToolEmbedded.Tests
             return agent;
         }
 
+        /// <summary>Runs the steps on an agent whose key holds value; the last one must fail so.</summary>
+        private static void AssertFails(string key, string value, string message, DiagnosticRepairActions repair, params DiagnosticActions[] steps)
+        {
+            using (var agent = AgentWith(key, value))
+            {
+                var result = agent.Run(steps);
+                Assert.StartsWith(message, result.result);
+                Assert.Equal(repair, result.actionRepair);
+            }
+        }
+
         [Fact]
         public async Task FullRunPassesEveryStepButServiceAndTray()
         {
@@ -79,10 +90,7 @@ namespace DiagnosticToolEmbedded.Tests
             {
                 Assert.True(AgentFolder.Passed(agent.Run(FindKindOfIdentifier, CHeckKindOfIdentifier)));
             }
-            using (var agent = AgentWith("Identifier.Mode", "abc"))
-            {
-                Assert.Equal(DiagnosticRepairActions.AddIdentityKey, agent.Run(FindKindOfIdentifier, CHeckKindOfIdentifier).actionRepair);
-            }
+            AssertFails("Identifier.Mode", "abc", "abc", DiagnosticRepairActions.AddIdentityKey, FindKindOfIdentifier, CHeckKindOfIdentifier);
         }
 
         [Fact]
@@ -93,36 +101,24 @@ namespace DiagnosticToolEmbedded.Tests
             {
                 Assert.True(AgentFolder.Passed(agent.Run(FindSavedHash, CheckSavedHashCorrect)));
             }
-            using (var agent = AgentWith("Agent.Last.Identity", guid + "&amp;00-1A-2B-3C-4D-ZZ"))
-            {
-                var result = agent.Run(FindSavedHash, CheckSavedHashCorrect);
-                Assert.StartsWith("The saved Hash mac Address are not correct", result.result);
-                Assert.Equal(DiagnosticRepairActions.DeleteSavedHashKey, result.actionRepair);
-            }
+            AssertFails("Agent.Last.Identity", guid + "&amp;00-1A-2B-3C-4D-ZZ", "The saved Hash mac Address are not correct",
+                DiagnosticRepairActions.DeleteSavedHashKey, FindSavedHash, CheckSavedHashCorrect);
             using (var agent = AgentWith("Agent.Last.Identity", guid))
             {
                 var result = agent.Run(FindSavedHash, CheckSavedHashCorrect);
                 Assert.StartsWith("The saved hash has no mac address", result.result);
                 Assert.True(AgentFolder.Passed(result));
             }
-            using (var agent = AgentWith("Agent.Last.Identity", "not-a-guid&amp;00-1A-2B-3C-4D-5E"))
-            {
-                var result = agent.Run(FindSavedHash, CheckSavedHashCorrect);
-                Assert.StartsWith("The saved Hash is corrupted", result.result);
-                Assert.Equal(DiagnosticRepairActions.DeleteSavedHashKey, result.actionRepair);
-            }
+            AssertFails("Agent.Last.Identity", "not-a-guid&amp;00-1A-2B-3C-4D-5E", "The saved Hash is corrupted",
+                DiagnosticRepairActions.DeleteSavedHashKey, FindSavedHash, CheckSavedHashCorrect);
         }
 
         [Fact]
         public void EnrolledAgentNeedsACertificate()
         {
-            using (var agent = AgentWith("Miletia.Is.Enrolled", "True"))
-            {
-                var state = agent.Run(FindEnrollmentState, CheckEnrollmentState);
-                Assert.Equal("No certificate found.", state.result);
-                Assert.Equal(DiagnosticRepairActions.AddEnrollmentStateKey, state.actionRepair);
-                Assert.Equal("No certificate found", agent.Run(CheckCertificate).result);
-            }
+            AssertFails("Miletia.Is.Enrolled", "True", "No certificate found.", DiagnosticRepairActions.AddEnrollmentStateKey,
+                FindEnrollmentState, CheckEnrollmentState);
+            AssertFails("Miletia.Is.Enrolled", "True", "No certificate found", DiagnosticRepairActions.AddEnrollmentStateKey, CheckCertificate);
             using (var agent = AgentWith("Miletia.Is.Enrolled", "False"))
             {
                 Assert.True(AgentFolder.Passed(agent.Run(FindEnrollmentState, CheckEnrollmentState)));
@@ -133,18 +129,9 @@ namespace DiagnosticToolEmbedded.Tests
         [Fact]
         public void ManagerUrlMustParseAndNotBeLocalhost()
         {
-            using (var agent = AgentWith("Communication.Url", "http://localhost:8085"))
-            {
-                var result = agent.Run(FindManagerUrl, CheckManagerUrl);
-                Assert.Equal("Manager Url is on localhost", result.result);
-                Assert.Equal(DiagnosticRepairActions.AddManagerUrlKey, result.actionRepair);
-            }
-            using (var agent = AgentWith("Communication.Url", "not a url"))
-            {
-                var result = agent.Run(FindManagerUrl, CheckManagerUrl);
-                Assert.StartsWith("not a url - ", result.result);
-                Assert.Equal(DiagnosticRepairActions.AddManagerUrlKey, result.actionRepair);
-            }
+            AssertFails("Communication.Url", "http://localhost:8085", "Manager Url is on localhost",
+                DiagnosticRepairActions.AddManagerUrlKey, FindManagerUrl, CheckManagerUrl);
+            AssertFails("Communication.Url", "not a url", "not a url - ", DiagnosticRepairActions.AddManagerUrlKey, FindManagerUrl, CheckManagerUrl);
         }
 
         [Fact]
@@ -154,19 +141,14 @@ namespace DiagnosticToolEmbedded.Tests
             {
                 Assert.True(AgentFolder.Passed(agent.Run(FindProxyValues, CheckProxyValueCorrect)));
             }
-            using (var agent = AgentWith("Proxy.Login", null))
-            {
-                Assert.Equal(DiagnosticRepairActions.AddProxyKey, agent.Run(FindProxyValues).actionRepair);
-            }
+            AssertFails("Proxy.Login", null, "Fail", DiagnosticRepairActions.AddProxyKey, FindProxyValues);
         }
 
         [Fact]
         public void ServerConnectionFailsWhenNothingListens()
         {
-            using (var agent = AgentWith("Communication.Url", "http://127.0.0.1:" + AgentFolder.FreePort()))
-            {
-                Assert.Equal(DiagnosticRepairActions.DisplayError, agent.Run(CheckServerConnection).actionRepair);
-            }
+            AssertFails("Communication.Url", "http://127.0.0.1:" + AgentFolder.FreePort(), "http://127.0.0.1:",
+                DiagnosticRepairActions.DisplayError, CheckServerConnection);
         }
     }
 }
