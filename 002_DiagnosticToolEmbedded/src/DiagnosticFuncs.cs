@@ -440,8 +440,8 @@ namespace DiagnosticToolEmbedded
 
         /// <summary>
         /// Saves the document, removes every entry whose key attribute equals name from its own
-        /// parent, appends one new add element with that key and value to the first child of the
-        /// document's last child, and saves again. Duplicates collapse to one; for example, two
+        /// parent, appends one new add element with that key and value to the config's appSettings
+        /// element, and saves again. Duplicates collapse to one; for example, two
         /// entries with the same key become a single entry holding the new value.
         /// </summary>
         public static void RemoveAndReplaceNodes(XmlDocument doc, string name, string value)
@@ -451,7 +451,7 @@ namespace DiagnosticToolEmbedded
             XmlElement key = doc.CreateElement("add");
             key.SetAttribute("key", name);
             key.SetAttribute("value", value);
-            doc.LastChild.FirstChild.AppendChild(key);
+            doc.SelectSingleNode("//appSettings").AppendChild(key);
             doc.Save(DiagnosticToolProcess.ConfigFilePath);
         }
 
@@ -582,7 +582,7 @@ namespace DiagnosticToolEmbedded
             }
             req.ServicePoint.Expect100Continue = false;
 
-            req.GetResponse().GetResponseStream();
+            req.GetResponse().GetResponseStream().Close();
         }
 
         /// <summary>

@@ -39,13 +39,18 @@ namespace DiagnosticToolEmbedded.Tests
             {
                 server.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 server.Start();
+                // Three requests: the full run's and two more server checks from the same process.
                 var request = Task.Run(() =>
                 {
-                    var context = server.GetContext();
-                    var line = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " +
-                        new StreamReader(context.Request.InputStream).ReadToEnd();
-                    context.Response.Close();
-                    return line;
+                    var lines = new string[3];
+                    for (var i = 0; i < lines.Length; i++)
+                    {
+                        var context = server.GetContext();
+                        lines[i] = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " +
+                            new StreamReader(context.Request.InputStream).ReadToEnd();
+                        context.Response.Close();
+                    }
+                    return lines;
                 });
 
                 var steps = new[]
@@ -65,7 +70,9 @@ namespace DiagnosticToolEmbedded.Tests
                 }
                 Assert.Equal(DiagnosticRepairActions.StartAgentService, agent.Run(CheckAgentStarted).actionRepair);
                 Assert.Equal(DiagnosticRepairActions.StartAgentTray, agent.Run(CheckTrayStarted).actionRepair);
-                Assert.Equal("POST //DiagnosticToolCheck test", await request);
+                Assert.True(AgentFolder.Passed(agent.Run(CheckServerConnection)));
+                Assert.True(AgentFolder.Passed(agent.Run(CheckServerConnection)));
+                Assert.All(await request, line => Assert.Equal("POST //DiagnosticToolCheck test", line));
             }
         }
 

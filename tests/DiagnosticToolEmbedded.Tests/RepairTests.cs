@@ -68,6 +68,13 @@ namespace DiagnosticToolEmbedded.Tests
                 Assert.Equal(new[] { "http://127.0.0.1:3128" }, Values(agent, "Proxy.Url"));
                 Assert.Equal(new[] { "user" }, Values(agent, "Proxy.Login"));
                 Assert.Equal(new[] { "secret" }, Values(agent, "Proxy.Password"));
+
+                var doc = new XmlDocument();
+                doc.Load(agent.ConfigPath);
+                foreach (var key in new[] { "Communication.Url", "Proxy.Url", "Proxy.Login", "Proxy.Password" })
+                {
+                    Assert.Equal("appSettings", doc.SelectSingleNode("//*[@key='" + key + "']").ParentNode.Name);
+                }
             }
         }
 
