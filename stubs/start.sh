@@ -27,4 +27,4 @@ MONO_REGISTRY_PATH="$work/registry" MONO_IOMAP=all DIAGNOSTIC_PING_ADDRESS=127.0
   mono "$root/001_DiagnosticGui/src/bin/Debug/net48/DiagnosticGui.exe" || true
 
 kill "$server" 2>/dev/null || true
-pkill -f Agent.Notification.Windows.exe || true
+pkill -f "$work/" || true
