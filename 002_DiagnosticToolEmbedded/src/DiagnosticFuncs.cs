@@ -441,8 +441,8 @@ namespace DiagnosticToolEmbedded
         /// <summary>
         /// Saves the document, removes every entry whose key attribute equals name from its own
         /// parent, appends one new add element with that key and value to the config's appSettings
-        /// element, and saves again. Duplicates collapse to one; for example, two
-        /// entries with the same key become a single entry holding the new value.
+        /// element, and saves again. Duplicates collapse to one; for example, two entries with the
+        /// same key become a single entry holding the new value.
         /// </summary>
         public static void RemoveAndReplaceNodes(XmlDocument doc, string name, string value)
         {
