@@ -402,6 +402,7 @@ namespace DiagnosticToolEmbedded
                 // ImagePath is treated as the executable's full path, and its folder is rebuilt by
                 // dropping the last backslash-separated segment.
                 string imagePath = dranoNo.GetValue("ImagePath").ToString();
+                dranoNo.Close();
 
                 if (!string.IsNullOrEmpty(imagePath))
                 {
