@@ -262,12 +262,14 @@ namespace DiagnosticGui
             {
                 // While waiting for input, reaching the action that asked for it resets the view
                 // and clears the flags. The steps after it then run on the new process, while that
-                // action itself is not run again.
+                // action itself is not run again. Only a failed repair's action is skipped so, and
+                // the new process keeps its error for the finish message.
                 if (currentStringResult.action == action)
                 {
                     // Go back to this action
                     SetInitialViewState(false);
                     StartWaitMode();
+                    diagnosticProcess.diagState = DiagnosticProcessState.Error;
                 }
             }
         }
@@ -345,11 +347,14 @@ namespace DiagnosticGui
             else
             {
                 // OK sets the input flag before starting again, so the new run skips the steps up
-                // to the failed action and continues after it.
+                // to the failed action and continues after it. That run ends the diagnostic, so
+                // the run that raised this dialog stops without a finish message or a restart.
                 SetInitialViewState(false);
                 StartWaitingUserInput();
                 //start the diag from the beginning
                 StartDiagnosticAction();
+                waitingUserInput = false;
+                cancelDiagnosticProcess = true;
             }
         }
         
@@ -432,7 +437,12 @@ namespace DiagnosticGui
                     if (!waitingUserInput)
                     {
                         DisplayResult(resultFail);
-                        StartRestartDiagnostic();
+                        // The dialogs shown for the new result may have stopped, ended or
+                        // restarted the run already.
+                        if (!DiagnosticStopOrReset())
+                        {
+                            StartRestartDiagnostic();
+                        }
                         return;
                     }
                 }
