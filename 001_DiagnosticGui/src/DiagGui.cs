@@ -640,11 +640,12 @@ namespace DiagnosticGui
 
         /// <summary>
         /// Wait mode covers only the restart button and the progress bar. The start and extract
-        /// buttons are handled by their callers.
+        /// buttons are handled by their callers. The restart button stays disabled while a
+        /// restart is still running.
         /// </summary>
         private void EndWaitMode()
         {
-            button1.Enabled = true;
+            button1.Enabled = !backgroundWorker.IsBusy;
             progressBar1.Visible = false;
         }
 
@@ -663,8 +664,12 @@ namespace DiagnosticGui
         private void backgroundWorker1_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             // Runs on a worker thread, so it must not touch controls. The outcome is reported in
-            // RunWorkerCompleted.
-            diagnosticProcess.RestartService();
+            // RunWorkerCompleted: null once restarted, else the exception recorded now, since a
+            // diagnostic run started meanwhile replaces diagnosticProcess and clears
+            // CurrentException.
+            var process = (DiagnosticToolProcess)e.Argument;
+            process.RestartService();
+            e.Result = process.ServiceRestarted ? null : DiagnosticToolProcess.CurrentException;
         }
 
         private void DiagGui_FormClosed(object sender, FormClosedEventArgs e)
@@ -682,16 +687,16 @@ namespace DiagnosticGui
             if (MessageBox.Show(this, "This action will work only for user with admin privileges", "Restart Agent Service", MessageBoxButtons.OKCancel, MessageBoxIcon.None) == DialogResult.OK)
             {
                 StartWaitMode();
-                backgroundWorker.RunWorkerAsync();
+                backgroundWorker.RunWorkerAsync(diagnosticProcess);
             }
         }
 
         private void backgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             EndWaitMode();
-            // On failure the message is taken from the exception recorded by
-            // DiagnosticToolProcess.
-            string message = diagnosticProcess.ServiceRestarted ? "The service has been successfully restarted" : "Failed to restart the agent service : " + Environment.NewLine + DiagnosticToolProcess.CurrentException.Message;
+            // On failure the message is taken from the exception the worker handed on.
+            var exception = (Exception)e.Result;
+            string message = exception == null ? "The service has been successfully restarted" : "Failed to restart the agent service : " + Environment.NewLine + exception.Message;
             MessageBox.Show(this, message, "Restart Agent Service", MessageBoxButtons.OK, MessageBoxIcon.None);
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -115,6 +116,35 @@ namespace DiagnosticToolEmbedded.Tests
                 Assert.Single(messages, m => m.StartsWith("The Diagnostic process finished"));
                 Assert.Equal("The Diagnostic process finished with errors.", messages.Last());
                 Assert.Single(items, i => i.StartsWith("Check the connection to the remote server : OK"));
+            }
+        }
+
+        [Fact]
+        public void RestartRunningThroughADiagnosticKeepsItsButtonAndReportsItsOwnFailure()
+        {
+            using (new AgentFolder(AgentFolder.Settings.Replace("8085", AgentFolder.FreePort().ToString())))
+            using (var release = new ManualResetEvent(false))
+            {
+                var enabledAfterRun = true;
+                WithWindow(text => text.StartsWith("Do you want") ? DialogResult.No : DialogResult.OK, window =>
+                {
+                    var worker = (BackgroundWorker)Field(window, "backgroundWorker");
+                    // The restart fails at once here; this keeps the worker busy as a slow one would.
+                    worker.DoWork += (sender, e) => release.WaitOne();
+                    Click(window, "button1_Click");
+                    Click(window, "StartDiagnosticButton_Click");
+                    enabledAfterRun = ((Button)Field(window, "button1")).Enabled;
+                    var shown = messages.Count;
+                    release.Set();
+                    var deadline = DateTime.Now.AddSeconds(10);
+                    while (messages.Count == shown && DateTime.Now < deadline)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                });
+                Assert.False(enabledAfterRun);
+                Assert.Equal("Failed to restart the agent service : " + Environment.NewLine + "The method or operation is not implemented.", messages.Last());
             }
         }
     }
