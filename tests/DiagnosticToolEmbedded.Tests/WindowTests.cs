@@ -93,7 +93,7 @@ namespace DiagnosticToolEmbedded.Tests
                     {
                     }
                 }) { IsBackground = true }.Start();
-                var tray = Path.Combine(agent.Path, "Agent.Notification.Windows.exe");
+                var tray = Path.Combine(agent.Path, "WindowTest.Notification.Windows.exe");
                 File.Copy("/bin/sleep", tray);
                 var running = Process.Start(tray, "60");
                 var asked = 0;
