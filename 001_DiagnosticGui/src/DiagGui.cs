@@ -262,8 +262,8 @@ namespace DiagnosticGui
             {
                 // While waiting for input, reaching the action that asked for it resets the view
                 // and clears the flags. The steps after it then run on the new process, while that
-                // action itself is not run again. Only a failed repair's action is skipped so, and
-                // the new process keeps its error for the finish message.
+                // action itself is not run again. Only OK on a failed repair's dialog leads here,
+                // so the new process starts in the error state for the finish message.
                 if (currentStringResult.action == action)
                 {
                     // Go back to this action
@@ -665,7 +665,7 @@ namespace DiagnosticGui
         {
             // Runs on a worker thread, so it must not touch controls. The outcome is reported in
             // RunWorkerCompleted: null once restarted, else the exception recorded now, since a
-            // diagnostic run started meanwhile replaces diagnosticProcess and clears
+            // diagnostic run started meanwhile can replace diagnosticProcess and clear
             // CurrentException.
             var process = (DiagnosticToolProcess)e.Argument;
             process.RestartService();
