@@ -24,7 +24,7 @@ server=$!
 mkdir -p "$HOME/Desktop"
 
 MONO_REGISTRY_PATH="$work/registry" MONO_IOMAP=all DIAGNOSTIC_PING_ADDRESS=127.0.0.1 \
-  mono "$root/001_DiagnosticGui/src/bin/Debug/net48/DiagnosticGui.exe" || true
+  mono "$root/DiagnosticGui/bin/Debug/net48/DiagnosticGui.exe" || true
 
 kill "$server" 2>/dev/null || true
 pkill -f "$work/" || true
