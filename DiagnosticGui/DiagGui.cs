@@ -510,12 +510,12 @@ namespace DiagnosticGui
                     ActionRepairDescription.Text = "This setting is all the keys that are used to login the configured proxy" + Environment.NewLine + "Leave all blank if no proxy settings are required on this device";
                     ExempleLabel.Text = "";
                     ShowAndEnableAutoResolver("Proxy Url", true);
-                    // Order matters: each FindNodeInconfigFIle call overwrites CurrentNode, so the
+                    // Order matters: each FindNodeInConfigFile call overwrites CurrentNode, so the
                     // URL must be copied before the login and password lookups.
                     FirstTextBox.Text = DiagnosticToolProcess.CurrentNode;
-                    diagnosticProcess.FindNodeInconfigFIle("Proxy.Login");
+                    diagnosticProcess.FindNodeInConfigFile("Proxy.Login");
                     UserNameBox.Text = DiagnosticToolProcess.CurrentNode;
-                    diagnosticProcess.FindNodeInconfigFIle("Proxy.Password");
+                    diagnosticProcess.FindNodeInConfigFile("Proxy.Password");
                     passwordBox.Text = DiagnosticToolProcess.CurrentNode;
                     StartWaitingUserInput();
                     break;

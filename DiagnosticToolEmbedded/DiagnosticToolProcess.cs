@@ -52,13 +52,13 @@ namespace DiagnosticToolEmbedded
         #endregion
 
         /// <summary>
-        /// Value from the most recent FindNodeInconfigFIle call, or null when the key was absent or
+        /// Value from the most recent FindNodeInConfigFile call, or null when the key was absent or
         /// repeated. The Check methods read it, and ExecuteDiagnostic puts it in front of exception
         /// messages.
         /// </summary>
         public static string CurrentNode { get; set; }
         /// <summary>
-        /// Parsed configuration that FindNodeInconfigFIle queries; only CheckConfigFile assigns it,
+        /// Parsed configuration that FindNodeInConfigFile queries; only CheckConfigFile assigns it,
         /// and only when that check passes.
         /// </summary>
         public static XmlDocument configFile { get; set; }
@@ -411,7 +411,7 @@ namespace DiagnosticToolEmbedded
                 X509Certificate2 cert;
                 //if there is no certificate but node is enrolled =false so there is a probleme we cant return true
 
-                FindNodeInconfigFIle("Miletia.Is.Enrolled");
+                FindNodeInConfigFile("Miletia.Is.Enrolled");
                 resultMessage = CurrentNode;
                 parsingSucceed = Boolean.TryParse(resultMessage, out parsingSucceed);
                 var fileValue = Path.Combine(Utils.GetBinFolderPath(), "miletia_certificate.cer");
@@ -518,13 +518,13 @@ namespace DiagnosticToolEmbedded
                 Utils.TryDNSLookup(dnsServerUri);
                 Utils.TryTCPConnection(dnsServerUri);
 
-                FindNodeInconfigFIle("Proxy.Url");
+                FindNodeInConfigFile("Proxy.Url");
                 var proxyValue = CurrentNode;
 
-                FindNodeInconfigFIle("Proxy.Login");
+                FindNodeInConfigFile("Proxy.Login");
                 var login = CurrentNode;
 
-                FindNodeInconfigFIle("Proxy.Password");
+                FindNodeInConfigFile("Proxy.Password");
                 var password = CurrentNode;
 
                 WebProxy proxy = null;
@@ -681,19 +681,19 @@ namespace DiagnosticToolEmbedded
             try
             {
                 //Find url proxy
-                FindNodeInconfigFIle("Proxy.Url");
+                FindNodeInConfigFile("Proxy.Url");
                 var valueIsragga = CurrentNode;
 
                 //Find login proxy
-                FindNodeInconfigFIle("Proxy.Login");
+                FindNodeInConfigFile("Proxy.Login");
                 var login = CurrentNode;
 
                 //Find password proxy
-                FindNodeInconfigFIle("Proxy.Password");
+                FindNodeInConfigFile("Proxy.Password");
                 var password = CurrentNode;
 
                 //Find Communication url
-                FindNodeInconfigFIle("Communication.Url");
+                FindNodeInConfigFile("Communication.Url");
                 var communicationUrlValue = CurrentNode;
 
                 resultMessage = String.IsNullOrEmpty(valueIsragga) ? resultMessageYes : new Uri(valueIsragga).ToString();
@@ -740,7 +740,7 @@ namespace DiagnosticToolEmbedded
             {
                 // Reloads Proxy.Url so that the error prefix ExecuteDiagnostic builds shows the
                 // proxy url instead of the communication url.
-                FindNodeInconfigFIle("Proxy.Url");
+                FindNodeInConfigFile("Proxy.Url");
             }
 
             return parsingSucceed;
@@ -753,9 +753,9 @@ namespace DiagnosticToolEmbedded
             {
                 // All three proxy keys must each appear exactly once. A single missing or
                 // duplicated key fails the whole lookup.
-                parsingSucceed = this.FindNodeInconfigFIle("Proxy.Login");
-                parsingSucceed &= this.FindNodeInconfigFIle("Proxy.Password");
-                parsingSucceed &= FindNodeInconfigFIle("Proxy.Url");
+                parsingSucceed = this.FindNodeInConfigFile("Proxy.Login");
+                parsingSucceed &= this.FindNodeInConfigFile("Proxy.Password");
+                parsingSucceed &= FindNodeInConfigFile("Proxy.Url");
             }
             catch (Exception ex)
             {
@@ -825,7 +825,7 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                return FindNodeInconfigFIle("Agent.Last.Identity");
+                return FindNodeInConfigFile("Agent.Last.Identity");
             }
             catch (Exception ex)
             {
@@ -857,7 +857,7 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                return FindNodeInconfigFIle("Identifier.Mode");
+                return FindNodeInConfigFile("Identifier.Mode");
             }
             catch (Exception ex)
             {
@@ -894,7 +894,7 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                return FindNodeInconfigFIle("Miletia.Pulse.Delay");
+                return FindNodeInConfigFile("Miletia.Pulse.Delay");
             }
             catch (Exception ex)
             {
@@ -933,7 +933,7 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                return FindNodeInconfigFIle("Miletia.Is.Enrolled");
+                return FindNodeInConfigFile("Miletia.Is.Enrolled");
             }
             catch (Exception ex)
             {
@@ -946,7 +946,7 @@ namespace DiagnosticToolEmbedded
         /// Public lookup behind every Find wrapper. It requires exactly one value for the key: a
         /// null list, no values or several values set CurrentNode to null and return false.
         /// </summary>
-        public bool FindNodeInconfigFIle(string configNode)
+        public bool FindNodeInConfigFile(string configNode)
         {
             bool parsingSucceed;
             var configNodeValues = Utils.GetAllNodeValuesFromConfigNode(configNode, DiagnosticToolProcess.configFile);
@@ -1016,7 +1016,7 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                return FindNodeInconfigFIle("Communication.Url");
+                return FindNodeInConfigFile("Communication.Url");
             }
             catch (Exception ex)
             {

@@ -16,7 +16,7 @@ namespace DiagnosticToolEmbedded.Tests
                 Assert.Equal("OK", agent.Process.ExecuteDiagnostic(DiagnosticActions.OpenConfigFile).result);
                 Assert.Equal("OK", agent.Process.ExecuteDiagnostic(DiagnosticActions.CheckConfigFile).result);
 
-                Assert.True(agent.Process.FindNodeInconfigFIle("Miletia.Pulse.Delay"));
+                Assert.True(agent.Process.FindNodeInConfigFile("Miletia.Pulse.Delay"));
                 Assert.Equal("60", DiagnosticToolProcess.CurrentNode);
             }
         }
