@@ -132,23 +132,23 @@ namespace DiagnosticToolEmbedded
         {
             try
             {
-                string[] reg = Directory.GetFiles(Utils.GetBinFolderPath(), "*.Notification.Windows.exe");
+                string[] notificationExeFilesPath = Directory.GetFiles(Utils.GetBinFolderPath(), "*.Notification.Windows.exe");
 
-                if (reg.Length != 1)
+                if (notificationExeFilesPath.Length != 1)
                 {
-                    throw new Exception(string.Format("incorrect file number containing Notification.Windows.exe in the bin folder : {0}", reg.Length));
+                    throw new Exception(string.Format("incorrect file number containing Notification.Windows.exe in the bin folder : {0}", notificationExeFilesPath.Length));
                 }
 
-                foreach (string s in reg)
+                foreach (string s in notificationExeFilesPath)
                 {
                     var info = new FileInfo(s);
                     // Process names have no .exe suffix, so the extension is removed from the file
                     // name; for example, X.Notification.Windows.exe becomes the process name
                     // X.Notification.Windows.
-                    var proccess = Process.GetProcessesByName(info.Name.Replace(info.Extension, string.Empty));
-                    if (proccess.Length > 0)
+                    var processes = Process.GetProcessesByName(info.Name.Replace(info.Extension, string.Empty));
+                    if (processes.Length > 0)
                     {
-                        foreach (Process p in proccess)
+                        foreach (Process p in processes)
                         {
                             p.Kill();
                         }
@@ -555,12 +555,12 @@ namespace DiagnosticToolEmbedded
         /// </summary>
         public static void TryHttpRequest(Uri uri, WebProxy proxy = null)
         {
-            var _Url = uri + "/DiagnosticToolCheck";
+            var url = uri + "/DiagnosticToolCheck";
 
             var postData = "test";
             var data = System.Text.Encoding.ASCII.GetBytes(postData);
 
-            HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(_Url);
+            HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
 
             req.Method = "POST";
             req.ContentType = "application/x-www-form-urlencoded";

@@ -345,8 +345,8 @@ namespace DiagnosticToolEmbedded
                         // Process names carry no extension, so "A.Notification.Windows.exe" is
                         // looked up as "A.Notification.Windows". Exactly one running instance
                         // counts as launched; none or two instances fail.
-                        Process[] pname = Process.GetProcessesByName(fileinfo.Name.Replace(fileinfo.Extension, string.Empty));
-                        if (pname.Length == 1)
+                        Process[] processes = Process.GetProcessesByName(fileinfo.Name.Replace(fileinfo.Extension, string.Empty));
+                        if (processes.Length == 1)
                         {
                             parsingSucceed = true;
                             resultMessage = "Launched";
@@ -354,7 +354,7 @@ namespace DiagnosticToolEmbedded
                         else
                         {
                             parsingSucceed = false;
-                            resultMessage = $"incorrect number of process containing Notification.Windows.exe in the bin folder : { pname.Length }";
+                            resultMessage = $"incorrect number of process containing Notification.Windows.exe in the bin folder : { processes.Length }";
                         }
                     }
 
@@ -682,7 +682,7 @@ namespace DiagnosticToolEmbedded
             {
                 //Find url proxy
                 FindNodeInConfigFile("Proxy.Url");
-                var valueIsragga = CurrentNode;
+                var proxyUrl = CurrentNode;
 
                 //Find login proxy
                 FindNodeInConfigFile("Proxy.Login");
@@ -696,11 +696,11 @@ namespace DiagnosticToolEmbedded
                 FindNodeInConfigFile("Communication.Url");
                 var communicationUrlValue = CurrentNode;
 
-                resultMessage = String.IsNullOrEmpty(valueIsragga) ? resultMessageYes : new Uri(valueIsragga).ToString();
+                resultMessage = String.IsNullOrEmpty(proxyUrl) ? resultMessageYes : new Uri(proxyUrl).ToString();
 
                 // A WebProxy without an Address is kept for the no-proxy branch below.
                 WebProxy proxy = new WebProxy();
-                if (!String.IsNullOrEmpty(valueIsragga))
+                if (!String.IsNullOrEmpty(proxyUrl))
                 {
                     ICredentials credential = new NetworkCredential()
                     {
@@ -708,7 +708,7 @@ namespace DiagnosticToolEmbedded
                         Password = password,
                     };
 
-                    proxy.Address = new Uri(valueIsragga);
+                    proxy.Address = new Uri(proxyUrl);
                     proxy.Credentials = credential;
                     Uri communicationUrl = new Uri(communicationUrlValue);
 
@@ -1063,7 +1063,7 @@ namespace DiagnosticToolEmbedded
 
         private bool OpenConfigFile()
         {
-            bool parsingResponsed = true;
+            bool parsingSucceed = true;
 
             try
             {
@@ -1076,9 +1076,9 @@ namespace DiagnosticToolEmbedded
             catch (Exception ex)
             {
                 CurrentException = ex;
-                parsingResponsed = false;
+                parsingSucceed = false;
             }
-            return parsingResponsed;
+            return parsingSucceed;
         }
 
         public string CreateReportFile(string DiagnosticText)
