@@ -332,7 +332,7 @@ namespace DiagnosticToolEmbedded
                     outfile.Write(DiagnosticToolEmbedded.Properties.Resources.miletia_config);
                 }
                 resolutionAction = null;
-                result = "OK";
+                result = DiagnosticToolProcess.resultMessageYes;
             }
             catch (Exception e)
             {

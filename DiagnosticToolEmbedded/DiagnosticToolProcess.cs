@@ -267,7 +267,7 @@ namespace DiagnosticToolEmbedded
                     break;
                 case DiagnosticActions.CheckGoogleDNSPing:
                     parsedSucceed = this.CheckGoogleDnsPing();
-                    resultmessage = parsedSucceed ? resultMessageYes : "Fail" + "Communicate with 8.8.8.8 (Google DNS)";
+                    resultmessage = parsedSucceed ? resultMessageYes : resultMessageNo + "Communicate with 8.8.8.8 (Google DNS)";
                     if (!parsedSucceed)
                         result.SetResolutionAction(DiagnosticRepairActions.DisplayError);
                     break;
@@ -1142,7 +1142,7 @@ namespace DiagnosticToolEmbedded
             // Index 0 uses the name unchanged; other indexes append a dot and the number. A copy
             // already in the temp folder is deleted first, so File.Copy does not throw on an
             // existing target.
-            var filePath = i == 0 ? @name : @name + "." + i;
+            var filePath = i == 0 ? name : name + "." + i;
             var logFilePath = Path.Combine(path, filePath);
             if (File.Exists(logFilePath))
             {
