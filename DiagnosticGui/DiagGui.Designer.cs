@@ -27,12 +27,12 @@ namespace DiagnosticGui
             this.FirstLabel = new System.Windows.Forms.Label();
             this.StartDiagnosticButton = new System.Windows.Forms.Button();
             this.SendDiagnosticButton = new System.Windows.Forms.Button();
-            this.label1 = new System.Windows.Forms.Label();
+            this.IntroductionLabel = new System.Windows.Forms.Label();
             this.DiagResultTestContainer = new System.Windows.Forms.ListView();
-            this.dummy = new System.Windows.Forms.ColumnHeader();
+            this.DiagnosticStepColumn = new System.Windows.Forms.ColumnHeader();
             this.backgroundWorker = new System.ComponentModel.BackgroundWorker();
-            this.button1 = new System.Windows.Forms.Button();
-            this.progressBar1 = new System.Windows.Forms.ProgressBar();
+            this.RestartServiceButton = new System.Windows.Forms.Button();
+            this.progressBar = new System.Windows.Forms.ProgressBar();
             this.AutoRepairGroupBox.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -154,21 +154,21 @@ namespace DiagnosticGui
             this.SendDiagnosticButton.UseVisualStyleBackColor = true;
             this.SendDiagnosticButton.Click += new System.EventHandler(this.SendDiagnosticButton_Click);
             // 
-            // label1
+            // IntroductionLabel
             // 
-            this.label1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.5F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
-            this.label1.Location = new System.Drawing.Point(12, 9);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(753, 34);
-            this.label1.TabIndex = 4;
-            this.label1.Text = "This tool is designed to help solving problems with the device agent. Please extract the diagnostic result and send it to the appropriate support address if the problem persists ";
+            this.IntroductionLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.5F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
+            this.IntroductionLabel.Location = new System.Drawing.Point(12, 9);
+            this.IntroductionLabel.Name = "IntroductionLabel";
+            this.IntroductionLabel.Size = new System.Drawing.Size(753, 34);
+            this.IntroductionLabel.TabIndex = 4;
+            this.IntroductionLabel.Text = "This tool is designed to help solving problems with the device agent. Please extract the diagnostic result and send it to the appropriate support address if the problem persists ";
             // 
             // DiagResultTestContainer
             // 
             this.DiagResultTestContainer.Alignment = System.Windows.Forms.ListViewAlignment.Left;
             this.DiagResultTestContainer.AutoArrange = false;
             this.DiagResultTestContainer.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.dummy});
+            this.DiagnosticStepColumn});
             this.DiagResultTestContainer.Location = new System.Drawing.Point(15, 46);
             this.DiagResultTestContainer.MultiSelect = false;
             this.DiagResultTestContainer.Name = "DiagResultTestContainer";
@@ -177,42 +177,42 @@ namespace DiagnosticGui
             this.DiagResultTestContainer.TabIndex = 5;
             this.DiagResultTestContainer.UseCompatibleStateImageBehavior = false;
             // 
-            // dummy
+            // DiagnosticStepColumn
             // 
-            this.dummy.Text = "Diagnostic Step";
-            this.dummy.Width = 1000;
+            this.DiagnosticStepColumn.Text = "Diagnostic Step";
+            this.DiagnosticStepColumn.Width = 1000;
             // 
             // backgroundWorker
             // 
-            this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
+            this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker_DoWork);
             this.backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.backgroundWorker_RunWorkerCompleted);
             // 
-            // button1
+            // RestartServiceButton
             // 
-            this.button1.Location = new System.Drawing.Point(328, 339);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(181, 28);
-            this.button1.TabIndex = 6;
-            this.button1.Text = "Restart Agent Service";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.RestartServiceButton.Location = new System.Drawing.Point(328, 339);
+            this.RestartServiceButton.Name = "RestartServiceButton";
+            this.RestartServiceButton.Size = new System.Drawing.Size(181, 28);
+            this.RestartServiceButton.TabIndex = 6;
+            this.RestartServiceButton.Text = "Restart Agent Service";
+            this.RestartServiceButton.UseVisualStyleBackColor = true;
+            this.RestartServiceButton.Click += new System.EventHandler(this.RestartServiceButton_Click);
             // 
-            // progressBar1
+            // progressBar
             // 
-            this.progressBar1.Location = new System.Drawing.Point(623, 344);
-            this.progressBar1.Name = "progressBar1";
-            this.progressBar1.Size = new System.Drawing.Size(125, 23);
-            this.progressBar1.TabIndex = 9;
+            this.progressBar.Location = new System.Drawing.Point(623, 344);
+            this.progressBar.Name = "progressBar";
+            this.progressBar.Size = new System.Drawing.Size(125, 23);
+            this.progressBar.TabIndex = 9;
             // 
             // DiagGui
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(782, 379);
-            this.Controls.Add(this.progressBar1);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.progressBar);
+            this.Controls.Add(this.RestartServiceButton);
             this.Controls.Add(this.DiagResultTestContainer);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.IntroductionLabel);
             this.Controls.Add(this.SendDiagnosticButton);
             this.Controls.Add(this.StartDiagnosticButton);
             this.Controls.Add(this.AutoRepairGroupBox);
@@ -235,12 +235,12 @@ namespace DiagnosticGui
         private System.Windows.Forms.Button StartDiagnosticButton;
         private System.Windows.Forms.Button SendDiagnosticButton;
         private System.Windows.Forms.Label ActionRepairDescription;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label IntroductionLabel;
         private System.Windows.Forms.ListView DiagResultTestContainer;
         private System.ComponentModel.BackgroundWorker backgroundWorker;
-        private System.Windows.Forms.ColumnHeader dummy;
+        private System.Windows.Forms.ColumnHeader DiagnosticStepColumn;
         private System.Windows.Forms.Label ExempleLabel;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.ProgressBar progressBar1;
+        private System.Windows.Forms.Button RestartServiceButton;
+        private System.Windows.Forms.ProgressBar progressBar;
     }
 }

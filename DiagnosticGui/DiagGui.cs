@@ -645,8 +645,8 @@ namespace DiagnosticGui
         /// </summary>
         private void EndWaitMode()
         {
-            button1.Enabled = !backgroundWorker.IsBusy;
-            progressBar1.Visible = false;
+            RestartServiceButton.Enabled = !backgroundWorker.IsBusy;
+            progressBar.Visible = false;
         }
 
         /// <summary>
@@ -655,13 +655,13 @@ namespace DiagnosticGui
         /// </summary>
         private void StartWaitMode()
         {
-            button1.Enabled = false;
-            progressBar1.Visible = true;
-            progressBar1.Style = ProgressBarStyle.Marquee;
+            RestartServiceButton.Enabled = false;
+            progressBar.Visible = true;
+            progressBar.Style = ProgressBarStyle.Marquee;
         }
 
         // Worker for service restart
-        private void backgroundWorker1_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void backgroundWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             // Runs on a worker thread, so it must not touch controls. The outcome is reported in
             // RunWorkerCompleted: null once restarted, else the exception recorded now, since a
@@ -682,7 +682,7 @@ namespace DiagnosticGui
         {
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void RestartServiceButton_Click(object sender, EventArgs e)
         {
             if (MessageBox.Show(this, "This action will work only for user with admin privileges", "Restart Agent Service", MessageBoxButtons.OKCancel, MessageBoxIcon.None) == DialogResult.OK)
             {

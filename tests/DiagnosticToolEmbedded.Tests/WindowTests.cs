@@ -131,9 +131,9 @@ namespace DiagnosticToolEmbedded.Tests
                     var worker = (BackgroundWorker)Field(window, "backgroundWorker");
                     // The restart fails at once here; this keeps the worker busy as a slow one would.
                     worker.DoWork += (sender, e) => release.WaitOne();
-                    Click(window, "button1_Click");
+                    Click(window, "RestartServiceButton_Click");
                     Click(window, "StartDiagnosticButton_Click");
-                    enabledAfterRun = ((Button)Field(window, "button1")).Enabled;
+                    enabledAfterRun = ((Button)Field(window, "RestartServiceButton")).Enabled;
                     var shown = messages.Count;
                     release.Set();
                     var deadline = DateTime.Now.AddSeconds(10);
