@@ -120,9 +120,9 @@ namespace DiagnosticGui
         private void HideAndDisableAutoResolver()
         {
             AutoRepairGroupBox.Enabled = false;
-            foreach (object item in AutoRepairGroupBox.Controls)
+            foreach (Control item in AutoRepairGroupBox.Controls)
             {
-                ((Control)item).Hide();
+                item.Hide();
             }
             ActionRepairDescription.Text = ""; // Explications on what is the action
             ExempleLabel.Text = ""; // Content exemple
@@ -135,9 +135,9 @@ namespace DiagnosticGui
         private void ShowAndEnableAutoResolver(string name, bool isProxy)
         {
             AutoRepairGroupBox.Enabled = true;
-            foreach (object item in AutoRepairGroupBox.Controls)
+            foreach (Control item in AutoRepairGroupBox.Controls)
             {
-                ((Control)item).Show();
+                item.Show();
             }
             if (isProxy)
             {
@@ -255,8 +255,8 @@ namespace DiagnosticGui
             if (!DiagnosticStopOrReset())
             {
                 // Start the Diagnostic Phase
-                StringResult path = diagnosticProcess.ExecuteDiagnostic(action);
-                DisplayResult(path);
+                StringResult result = diagnosticProcess.ExecuteDiagnostic(action);
+                DisplayResult(result);
             }
             else if (waitingUserInput)
             {
